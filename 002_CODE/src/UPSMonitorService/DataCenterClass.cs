@@ -1,0 +1,7 @@
+using System.Net.Sockets;
+using System.Windows.Forms;
+using InerFace;
+
+namespace UPSMonitorService
+{
+}
