@@ -3,11 +3,6 @@ using InerFace;
 
 namespace CODE
 {
-    public delegate void ConnecyDelegate();
-    public delegate void DisConnecyDelegate();
-    public delegate void WarningDelegate();
-    public delegate void AlarmDelegate();
-
     public abstract class AbstractDataCenterClass
     {
         public ConnecyDelegate ConnectEvent;

@@ -7,10 +7,6 @@ using System.Threading;
 
 namespace CODE
 {
-    /// <summary>
-    /// Raised once per received chunk; Data holds exactly the bytes read, never a partial buffer.
-    /// </summary>
-    delegate void ReceiveDataDelagte(Socket MySocket, byte[] Data);
     class SocketServer
     {
         private int MyPort = 80;
