@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -23,19 +24,19 @@ namespace CODE
             JMC.AddMem(0xE000, 0x200);
             JMC.AddMem(0xF000, 0x40);
 
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "I/r", 1, 50, 500);
-            AddReadDataCommand(false, "F/r", 2, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
-            AddReadDataCommand(false, "Q1/r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "I\r", 1, 50, 500);
+            AddReadDataCommand(false, "F\r", 2, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
+            AddReadDataCommand(false, "Q1\r", 0, 50, 500);
 
             MyID = ID;
         }
@@ -218,12 +219,97 @@ namespace CODE
                     {
                         ReceiveStatus = 0;
                     }
+                    else if (TakeReply(Encoding.ASCII.GetString(ReceiveData)))
+                    {
+                        ReceiveStatus = 1;
+                    }
+                    else
+                    {
+                        ReceiveStatus = 2;
+                    }
                     break;
                 default:
                     Console.Write("InData進入不可能的Stage中STage為" + Stage.ToString());
                     break;
             }
         }
+        // Q1: 輸入電壓, 輸入故障電壓, 輸出電壓, 負載%, 頻率, 電池電壓, 溫度 -> 0xE000..0xE006
+        private static readonly int[] Q1Scale = { 10, 10, 10, 1, 10, 100, 10 };
+        // F: 額定電壓, 額定電流, 電池電壓, 頻率 -> 0xE010..0xE013
+        private static readonly int[] FScale = { 10, 1, 100, 10 };
+
+        /// <summary>
+        /// Checks a whole reply to CurrentCommand and stores it in JMC; false leaves JMC as it was.
+        /// </summary>
+        private bool TakeReply(string Reply)
+        {
+            if (Reply.Length < 2 || !Reply.EndsWith("\r"))
+                return false;
+            string Text = Reply.Substring(1, Reply.Length - 2);
+            string[] Items = Text.Split(' ');
+            int[] Values;
+            switch (CurrentCommand.Kind)
+            {
+                case 0:
+                    // "(MMM.M NNN.N PPP.P QQQ RR.R S.SS TT.T b7b6b5b4b3b2b1b0\r"
+                    if (Reply[0] != '(' || Items.Length != 8 || Items[7].Length != 8 || Items[7].Trim('0', '1') != "")
+                        return false;
+                    Values = ScaleNumbers(Items, Q1Scale);
+                    if (Values == null)
+                        return false;
+                    for (int i = 0; i < Values.Length; i++)
+                        JMC.SetWord(0xE000 + i, Values[i]);
+                    int OldBits = JMC.GetWord(0xE007);
+                    int NewBits = Convert.ToInt32(Items[7], 2);
+                    JMC.SetWord(0xE007, NewBits);
+                    for (int Bit = 0; Bit < 8; Bit++)
+                    {
+                        bool On = ((NewBits >> Bit) & 1) == 1;
+                        if (On == (((OldBits >> Bit) & 1) == 1))
+                            continue;
+                        // bit 4: UPS failed
+                        if (Bit == 4)
+                        {
+                            if (AlarmEvent != null)
+                                AlarmEvent(this, Bit, On);
+                        }
+                        else if (WarningEvent != null)
+                            WarningEvent(this, Bit, On);
+                    }
+                    return true;
+                case 1:
+                    // "#公司 型號 版本\r"
+                    if (Reply[0] != '#')
+                        return false;
+                    JMC.SetString(0xF000, Text, 0x80);
+                    return true;
+                case 2:
+                    // "#MMM.M QQQ SS.SS RR.R\r"
+                    if (Reply[0] != '#' || Items.Length != 4)
+                        return false;
+                    Values = ScaleNumbers(Items, FScale);
+                    if (Values == null)
+                        return false;
+                    for (int i = 0; i < Values.Length; i++)
+                        JMC.SetWord(0xE010 + i, Values[i]);
+                    return true;
+            }
+            return false;
+        }
+
+        private static int[] ScaleNumbers(string[] Items, int[] Scale)
+        {
+            int[] Values = new int[Scale.Length];
+            for (int i = 0; i < Scale.Length; i++)
+            {
+                double Value;
+                if (!double.TryParse(Items[i], NumberStyles.Float, CultureInfo.InvariantCulture, out Value))
+                    return null;
+                Values[i] = (int)Math.Round(Value * Scale[i]);
+            }
+            return Values;
+        }
+
         public override void Reset()
         {
             Stage = "Start";
