@@ -2,7 +2,7 @@ namespace CODE
 {
     public class Security
     {
-        private static string MyVector = "Daldelor1";
+        private static string MyVector = "Daldelor";
         public static string Encrypt(string InData,string InKey)
         {
             System.Security.Cryptography.DESCryptoServiceProvider desp = 

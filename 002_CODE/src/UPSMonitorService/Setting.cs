@@ -117,6 +117,9 @@ namespace UPSMonitorService
             TmpStr += "Connect Type:" + ConnectType + "\r\n";
             TmpStr += "Connect Setting:" + ConnectSetting + "\r\n";
             TmpStr += "Machine Count:" + MachineCount.ToString() + "\r\n";
+            // 預設只有4台, 檔案要寫滿 MaxMachineCount 台
+            System.Array.Resize(ref MachineID, MaxMachineCount);
+            System.Array.Resize(ref MachineName, MaxMachineCount);
             for (int i = 0; i < MaxMachineCount; i++)
             {
                 TmpStr += "Machine ID:" + MachineID[i].ToString() + "\r\n";
