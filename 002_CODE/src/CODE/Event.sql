@@ -1,0 +1,1 @@
+CREATE TABLE Event (MyDateTime DATETIME, MachineIndex INTEGER, EventNumber INTEGER, OnOff INTEGER, Kind INTEGER);
