@@ -247,18 +247,14 @@ namespace CODE
                 return false;
             string Text = Reply.Substring(1, Reply.Length - 2);
             string[] Items = Text.Split(' ');
-            int[] Values;
             switch (CurrentCommand.Kind)
             {
                 case 0:
                     // "(MMM.M NNN.N PPP.P QQQ RR.R S.SS TT.T b7b6b5b4b3b2b1b0\r"
                     if (Reply[0] != '(' || Items.Length != 8 || Items[7].Length != 8 || Items[7].Trim('0', '1') != "")
                         return false;
-                    Values = ScaleNumbers(Items, Q1Scale);
-                    if (Values == null)
+                    if (!SetScaledWords(Items, Q1Scale, 0xE000))
                         return false;
-                    for (int i = 0; i < Values.Length; i++)
-                        JMC.SetWord(0xE000 + i, Values[i]);
                     int OldBits = JMC.GetWord(0xE007);
                     int NewBits = Convert.ToInt32(Items[7], 2);
                     JMC.SetWord(0xE007, NewBits);
@@ -287,27 +283,27 @@ namespace CODE
                     // "#MMM.M QQQ SS.SS RR.R\r"
                     if (Reply[0] != '#' || Items.Length != 4)
                         return false;
-                    Values = ScaleNumbers(Items, FScale);
-                    if (Values == null)
-                        return false;
-                    for (int i = 0; i < Values.Length; i++)
-                        JMC.SetWord(0xE010 + i, Values[i]);
-                    return true;
+                    return SetScaledWords(Items, FScale, 0xE010);
             }
             return false;
         }
 
-        private static int[] ScaleNumbers(string[] Items, int[] Scale)
+        /// <summary>
+        /// Writes Items[i] x Scale[i] to the words from Adress on; when one is not a number, nothing is written.
+        /// </summary>
+        private bool SetScaledWords(string[] Items, int[] Scale, int Adress)
         {
             int[] Values = new int[Scale.Length];
             for (int i = 0; i < Scale.Length; i++)
             {
                 double Value;
                 if (!double.TryParse(Items[i], NumberStyles.Float, CultureInfo.InvariantCulture, out Value))
-                    return null;
+                    return false;
                 Values[i] = (int)Math.Round(Value * Scale[i]);
             }
-            return Values;
+            for (int i = 0; i < Values.Length; i++)
+                JMC.SetWord(Adress + i, Values[i]);
+            return true;
         }
 
         public override void Reset()
