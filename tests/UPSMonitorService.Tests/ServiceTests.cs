@@ -29,8 +29,14 @@ namespace UPSMonitorService.Tests
             }
         }
 
+        /// <summary>Count event rows from the From-th on, in order of machine (the machines log in either order).</summary>
+        static string[] SortedRows(string Dir, int From, int Count)
+        {
+            return TestFolder.EventRows(Dir).Skip(From).Take(Count).OrderBy(Row => Row, StringComparer.Ordinal).ToArray();
+        }
+
         [Fact]
-        public void ServesTheUpsReadingsOverJbusAndLogsLinkAndStatusEvents()
+        public void ServesEachUpsOnTheLinkOverJbusAndLogsItsLinkAndStatusEvents()
         {
             string Dir = TestFolder.Make();
             TestFolder.MakeEventDataBase(Dir);
@@ -41,6 +47,8 @@ namespace UPSMonitorService.Tests
             MySetting.ConnectType = "RJ45";
             MySetting.ConnectSetting = "127.0.0.1," + Port;
             MySetting.WebServerEnable = true;
+            // machines 1 and 2 share the link
+            MySetting.MachineCount = 2;
             MySetting.SaveSetIMY();
 
             Process StandIn = TestFolder.StartStandIn(Port, Readings);
@@ -48,25 +56,29 @@ namespace UPSMonitorService.Tests
             Engine.Start(Dir);
             try
             {
-                byte[] Request = new JBUS_Tool.JBUSMemClass().MakeSendCode(1, 0xE000, 8);
-                byte[] Reply = null;
-                TestFolder.WaitFor(() => (Reply = JbusRequest(Request)) != null && Reply.Length == 21 && Reply[3] == 0x08 && Reply[4] == 0xE8, "the UPS readings over JBUS");
-                Assert.True(SolarObj.JbusTool.DataCheck(Reply));
-                Assert.Equal(new byte[] { 1, 3, 16 }, Reply.Take(3));
-                Assert.Null(JbusRequest(new JBUS_Tool.JBUSMemClass().MakeSendCode(2, 0xE000, 8)));
+                foreach (byte ID in new byte[] { 1, 2 })
+                {
+                    byte[] Request = new JBUS_Tool.JBUSMemClass().MakeSendCode(ID, 0xE000, 8);
+                    byte[] Reply = null;
+                    TestFolder.WaitFor(() => (Reply = JbusRequest(Request)) != null && Reply.Length == 21 && Reply[3] == 0x08 && Reply[4] == 0xE8, "the UPS readings over JBUS");
+                    Assert.True(SolarObj.JbusTool.DataCheck(Reply));
+                    Assert.Equal(new byte[] { ID, 3, 16 }, Reply.Take(3));
+                }
+                Assert.Null(JbusRequest(new JBUS_Tool.JBUSMemClass().MakeSendCode(3, 0xE000, 8)));
 
-                // machine 0, event 0, on, kind 0: connected
-                Assert.Equal(new[] { "0,0,1,0" }, TestFolder.EventRows(Dir));
+                // machine index, event 0, on, kind 0: each machine connected
+                Assert.Equal(new[] { "0,0,1,0", "1,0,1,0" }, SortedRows(Dir, 0, 2));
 
                 File.WriteAllText(Readings, File.ReadAllText(Readings).Replace("00000000", "00010001"));
-                TestFolder.WaitFor(() => TestFolder.EventRows(Dir).Length == 3, "the status events");
-                Assert.Equal(new[] { "0,0,1,0", "0,0,1,3", "0,4,1,2" }, TestFolder.EventRows(Dir));
+                TestFolder.WaitFor(() => TestFolder.EventRows(Dir).Length == 6, "the status events");
+                Assert.Equal(new[] { "0,0,1,0", "0,0,1,3", "0,4,1,2", "1,0,1,0", "1,0,1,3", "1,4,1,2" }, SortedRows(Dir, 0, 6));
 
                 TestFolder.Stop(StandIn);
-                TestFolder.WaitFor(() => TestFolder.EventRows(Dir).Length == 4, "the disconnect event");
+                TestFolder.WaitFor(() => TestFolder.EventRows(Dir).Length == 8, "the disconnect events");
                 StandIn = TestFolder.StartStandIn(Port, Readings);
-                TestFolder.WaitFor(() => TestFolder.EventRows(Dir).Length == 5, "the connect event");
-                Assert.Equal(new[] { "0,0,0,1", "0,0,1,0" }, TestFolder.EventRows(Dir).Skip(3));
+                TestFolder.WaitFor(() => TestFolder.EventRows(Dir).Length == 10, "the connect events");
+                Assert.Equal(new[] { "0,0,0,1", "1,0,0,1" }, SortedRows(Dir, 6, 2));
+                Assert.Equal(new[] { "0,0,1,0", "1,0,1,0" }, SortedRows(Dir, 8, 2));
             }
             finally
             {

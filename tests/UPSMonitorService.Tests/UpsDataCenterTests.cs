@@ -92,6 +92,22 @@ namespace UPSMonitorService.Tests
         }
 
         [Fact]
+        public void ASendOnTheSharedLinkAfterAnotherMachineDroppedItCountsAsNoResponse()
+        {
+            DataCenterClass Engine = new DataCenterClass();
+            // a link closed by another machine's DisConnect
+            Engine.MyLink = new LanbeRix.RJ45("127.0.0.1," + TestFolder.FreePort());
+            Engine.MyLink.DisConnect();
+            CODE.UPSMEGAManageClass Ups = new CODE.UPSMEGAManageClass(2);
+            while (Ups.Stage != "SendRead")
+                Ups.ProcessControl("true");
+            // Send, Sleep, Receive
+            for (int Step = 0; Step < 3; Step++)
+                Ups.ProcessControl(Engine.DoCommand(Ups, Ups.GetStepCommand()));
+            Assert.Equal(1, Ups.NoResponeTime);
+        }
+
+        [Fact]
         public void RepliesThatAreNotWholeCountAsErrorsAndLeaveTheTablesAlone()
         {
             CODE.UPSMEGAManageClass Ups = new CODE.UPSMEGAManageClass(1);

@@ -81,7 +81,12 @@ namespace UPSMonitorService
             {
                 foreach (CODE.UPSMEGAManageClass DataCenter in MyDataCenter)
                 {
-                    DataCenter.ProcessControl(DoCommand(DataCenter, DataCenter.GetStepCommand()));
+                    // 連線共用: 一台機器從 Send 到 Receive 的交換做完, 另一台才能用連線
+                    do
+                    {
+                        DataCenter.ProcessControl(DoCommand(DataCenter, DataCenter.GetStepCommand()));
+                    }
+                    while (DataCenter.Stage == "WaitReceiveRead" || DataCenter.Stage == "ReceiveRead");
                 }
             }
         }
@@ -117,7 +122,9 @@ namespace UPSMonitorService
                     System.Threading.Thread.Sleep(System.Convert.ToInt32(Part[1]));
                     break;
                 case "Send":
-                    MyLink.SendByte(DataCenter.GetSendByte());
+                    // 另一台機器已中斷的連線不再寫入, 這台會收不到回應
+                    if (MyLink.GetIsConnect)
+                        MyLink.SendByte(DataCenter.GetSendByte());
                     break;
                 case "Receive":
                     byte[] Buffer = new byte[0];
