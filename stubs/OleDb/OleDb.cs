@@ -26,9 +26,7 @@ namespace System.Data.OleDb
         // '?' markers are positional: the name is not used, the order of adding is
         public OleDbParameter Add(string Name, OleDbType Type)
         {
-            OleDbParameter Parameter = new OleDbParameter();
-            Items.Add(Parameter);
-            return Parameter;
+            return AddWithValue(Name, null);
         }
 
         public OleDbParameter AddWithValue(string Name, object Value)
