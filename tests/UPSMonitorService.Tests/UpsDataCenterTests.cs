@@ -129,6 +129,18 @@ namespace UPSMonitorService.Tests
         }
 
         [Fact]
+        public void APriorityCommandIsReadOnceAndThenThePollGoesOn()
+        {
+            CODE.UPSMEGAManageClass Ups = new CODE.UPSMEGAManageClass(1);
+            Ups.AddReadDataCommand(true, "F\r", 2, 50, 500);
+            Answer(Ups, "#" + TestFolder.F + "\r");
+            Answer(Ups, "(" + TestFolder.Q1 + "\r");
+            Assert.Equal(2, Ups.SuccessTime);
+            Assert.Equal(0, Ups.NoResponeTime + Ups.ErrorTime);
+            Assert.Equal(new[] { 2300, 5, 1200, 500 }, Words(Ups.JMC, 0xE010, 4));
+        }
+
+        [Fact]
         public void StatusBitChangesRaiseTheAlarmForBit4AndWarningsForTheOthers()
         {
             CODE.UPSMEGAManageClass Ups = new CODE.UPSMEGAManageClass(1);

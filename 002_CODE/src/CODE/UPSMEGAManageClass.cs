@@ -155,9 +155,9 @@ namespace CODE
                                  // has finished.
                                  DoneAll = true;
                              }
-                             Stage = "Start";
-                             MyCommand = "Null";
                          }
+                         Stage = "Start";
+                         MyCommand = "Null";
                      }
                      else
                      {
