@@ -89,6 +89,8 @@ namespace UPSMonitorService.Tests
             Assert.True(File.Exists(Path.Combine(Dir, Edge, Today)));
             // on the 1st there is no earlier day, and "0_00" is no day
             Assert.Equal(DateTime.Now.Day == 1, File.Exists(Path.Combine(Dir, Edge, Yesterday)));
+            // a month folder that was removed reports so
+            Assert.True(CODE.FileTool.DelDir(Path.Combine(Dir, Kept)));
         }
     }
 }

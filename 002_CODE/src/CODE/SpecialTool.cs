@@ -80,6 +80,7 @@ namespace CODE
                 try
                 {
                     DeleteDirectory(InPathName);
+                    dirinfo.Refresh();
                     return (!dirinfo.Exists);   
                 }
                 catch
