@@ -274,6 +274,7 @@ namespace LanbeRix
             try
             {
                 FileIOApiDeclarations.CloseHandle(DeviceHandle);
+                DeviceHandle = -1;
                 ConState = false;
                 SetState = false;
                 return true;
@@ -424,6 +425,7 @@ namespace LanbeRix
                 Marshal.FreeHGlobal(MyMemory);                                                      //釋放記憶體
                 MyDeviceIndex = MyDeviceIndex + 1;
             }
+            DeviceManagementApiDeclarations.SetupDiDestroyDeviceInfoList(MyDeviceInterfaceSetHandle);  //釋放裝置清單
                         
 
             //取得設備名稱
@@ -456,11 +458,16 @@ namespace LanbeRix
                     {
                         DevicerFound = true;
                     }
+                    else
+                    {
+                        FileIOApiDeclarations.CloseHandle(DeviceHandle);                            //不是要找的裝置,關閉
+                        DeviceHandle = -1;
+                    }
                 }
                 MyDeviceIndex = MyDeviceIndex + 1;
             }while (!((DevicerFound == true) || (DevicePathName[MyDeviceIndex] == null)));           //如果搜尋到裝置或是搜尋完畢將離開
 
-            // When nothing matches, DeviceHandle holds the handle of the last path tried.
+            // When nothing matches, every handle opened here is closed again and DeviceHandle is -1.
             return (DevicerFound);
         }
     }
@@ -709,6 +716,7 @@ namespace LanbeRix
             try
             {
                 FileIOApiDeclarations.CloseHandle(DeviceHandle);
+                DeviceHandle = -1;
                 ConState = false;
                 SetState = false;
                 return true;
@@ -871,6 +879,7 @@ namespace LanbeRix
                 Marshal.FreeHGlobal(MyMemory);                                                      //釋放記憶體
                 MyDeviceIndex = MyDeviceIndex + 1;
             }
+            DeviceManagementApiDeclarations.SetupDiDestroyDeviceInfoList(MyDeviceInterfaceSetHandle);  //釋放裝置清單
 
 
             //取得設備名稱
@@ -899,6 +908,11 @@ namespace LanbeRix
                     if ((Status != 0) && (Attributes.VendorID == VendorID) && (Attributes.ProductID == ProductID))
                     {
                         DevicerFound = true;
+                    }
+                    else
+                    {
+                        FileIOApiDeclarations.CloseHandle(DeviceHandle);                            //不是要找的裝置,關閉
+                        DeviceHandle = -1;
                     }
                 }
                 MyDeviceIndex = MyDeviceIndex + 1;
