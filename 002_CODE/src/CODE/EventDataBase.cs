@@ -132,8 +132,7 @@ namespace CODE
                     command.Parameters.AddWithValue("?", MyValue);
             }
 
-            // An insert error is only printed and the method still returns true; only a failed
-            // connect gives false.
+            // A failed connect or insert gives false; an insert error is also printed.
             try
             {
                 command.ExecuteNonQuery();
@@ -141,6 +140,8 @@ namespace CODE
             catch (Exception E)
             {
                 Console.Write(E.ToString());
+                DisConnect();
+                return false;
             }
             DisConnect();
             return true;
