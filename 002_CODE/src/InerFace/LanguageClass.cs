@@ -32,23 +32,28 @@ namespace InerFace
 			MyConn.ConnectionString="Provider=Microsoft.Jet.OLEDB.4.0;Data Source="+MyPath+@"\Language.mdb";
 			MyConn.Open();
 
-			StatusString=LoadTable("Status",CountryIndex,MyConn);
-			WarningString=LoadTable("Warning",CountryIndex,MyConn);
-			WarningBackString=LoadTable("WarningBack",CountryIndex,MyConn);
-			MeasureString=LoadTable("Measure",CountryIndex,MyConn);
-			UnitString=LoadTable("Unit",CountryIndex,MyConn);
-			ParameterString=LoadTable("Parameter",CountryIndex,MyConn);
-			ConfigString=LoadTable("Config",CountryIndex,MyConn);
-			ConfigUnit=LoadTable("ConfigUnit",CountryIndex,MyConn);
-			SettingForm=LoadTable("SettingForm",CountryIndex,MyConn);
-			ScheduleString=LoadTable("Schedule",CountryIndex,MyConn);
-			OtherString=LoadTable("Other",CountryIndex,MyConn);
-            StatusOnString = LoadTable("StatusOn", CountryIndex, MyConn);
-            StatusOffString = LoadTable("StatusOff", CountryIndex, MyConn);
-            AlarmOnString = LoadTable("AlarmOn", CountryIndex, MyConn);
-            AlarmOffString = LoadTable("AlarmOff", CountryIndex, MyConn);
-
-			MyConn.Close();
+			try
+			{
+				StatusString=LoadTable("Status",CountryIndex,MyConn);
+				WarningString=LoadTable("Warning",CountryIndex,MyConn);
+				WarningBackString=LoadTable("WarningBack",CountryIndex,MyConn);
+				MeasureString=LoadTable("Measure",CountryIndex,MyConn);
+				UnitString=LoadTable("Unit",CountryIndex,MyConn);
+				ParameterString=LoadTable("Parameter",CountryIndex,MyConn);
+				ConfigString=LoadTable("Config",CountryIndex,MyConn);
+				ConfigUnit=LoadTable("ConfigUnit",CountryIndex,MyConn);
+				SettingForm=LoadTable("SettingForm",CountryIndex,MyConn);
+				ScheduleString=LoadTable("Schedule",CountryIndex,MyConn);
+				OtherString=LoadTable("Other",CountryIndex,MyConn);
+                StatusOnString = LoadTable("StatusOn", CountryIndex, MyConn);
+                StatusOffString = LoadTable("StatusOff", CountryIndex, MyConn);
+                AlarmOnString = LoadTable("AlarmOn", CountryIndex, MyConn);
+                AlarmOffString = LoadTable("AlarmOff", CountryIndex, MyConn);
+			}
+			finally
+			{
+				MyConn.Close();
+			}
 		}
 		public string[] LoadTable(string TableName,int CountryIndex,System.Data.OleDb.OleDbConnection conn)
 		{
