@@ -59,9 +59,13 @@ namespace CODE
             // loop if Abort has not.
             ServerSocket.Close();
 
-            foreach (HTTPObj AnHTTPObj in AllHTTPObj)
+            // The accept thread adds and prunes clients under the same lock.
+            lock (AllHTTPObj)
             {
-                AnHTTPObj.Close();
+                foreach (HTTPObj AnHTTPObj in AllHTTPObj)
+                {
+                    AnHTTPObj.Close();
+                }
             }
         }
 
@@ -92,7 +96,10 @@ namespace CODE
                 AnHTTPObj.SetSocket(MySocket);
                 AnHTTPObj.SetRootPath(RootPath);
                 AnHTTPObj.ReceiveDataEvent += new ReceiveDataDelagte(WinSockReceiveEvent);
-                AllHTTPObj.Add(AnHTTPObj);
+                lock (AllHTTPObj)
+                {
+                    AllHTTPObj.Add(AnHTTPObj);
+                }
                 Thread AThread = new Thread(new ThreadStart(AnHTTPObj.RunMe));
                 AThread.Start();
 
@@ -103,14 +110,17 @@ namespace CODE
         }
         private void ClearHttpObj()
         {
-            // Walks backwards so removing an item does not shift the ones still to be visited.
-            for (int i = AllHTTPObj.Count - 1; i >= 0; i--)
+            lock (AllHTTPObj)
             {
-                HTTPObj AnHTTPObj = AllHTTPObj[i];
-                if (AnHTTPObj.Going == false)
+                // Walks backwards so removing an item does not shift the ones still to be visited.
+                for (int i = AllHTTPObj.Count - 1; i >= 0; i--)
                 {
-                    AllHTTPObj.Remove(AnHTTPObj);
-                    AnHTTPObj.Dispose();
+                    HTTPObj AnHTTPObj = AllHTTPObj[i];
+                    if (AnHTTPObj.Going == false)
+                    {
+                        AllHTTPObj.Remove(AnHTTPObj);
+                        AnHTTPObj.Dispose();
+                    }
                 }
             }
         }
