@@ -1,5 +1,4 @@
 using System;
-using JBUS_Tool;
 using CODE;
 
 namespace InerFace

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Threading;
-using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;

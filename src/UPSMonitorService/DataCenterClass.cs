@@ -1,6 +1,4 @@
 using System.Net.Sockets;
-using System.Windows.Forms;
-using InerFace;
 
 namespace UPSMonitorService
 {

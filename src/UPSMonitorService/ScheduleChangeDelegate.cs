@@ -1,7 +1,3 @@
-using System.Net.Sockets;
-using CODE;
-using System.Windows.Forms;
-
 namespace UPSMonitorService
 {
     /// <summary>

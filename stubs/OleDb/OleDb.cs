@@ -2,9 +2,7 @@
 // Mono, whose own OleDb throws NotImplementedException. Only the members that EventDataBase and
 // LanguageClass call are here; they hand the SQL on, unchanged, to SQLite through Mono.Data.Sqlite.
 // The .mdb files they name are SQLite databases.
-using System;
 using System.Collections.Generic;
-using System.Data;
 using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
