@@ -294,8 +294,7 @@ namespace JBUS_Tool
         /// <param name="StartAdress"></param>
         public static void SaveMemToFile(byte[] JbusMem, string FileNmae, int StartAdress)
         {
-            string Text = "";
-            Text = "Adress,";
+            string Text = "Adress,";
             for (int i = 0; i < 16; i++)
             {
                 Text = Text + Convert.ToString(i, 16).ToUpper() + ",";

@@ -155,13 +155,11 @@ namespace SolarObj
         //---------------------------------------------------------------------------------------------------
         public static int Jbus_GetWord(byte[] JbusMem, int JbusPoint)
         {
-            int Num = 0;
             try
             {
                 // Big-endian word, e.g. bytes 0x12 0x34 give 0x1234 = 4660; -1 marks an
                 // out-of-range read.
-                Num = JbusMem[JbusPoint] * 256 + JbusMem[JbusPoint + 1];
-                return Num;
+                return JbusMem[JbusPoint] * 256 + JbusMem[JbusPoint + 1];
             }
             catch
             {
@@ -173,7 +171,6 @@ namespace SolarObj
         //---------------------------------------------------------------------------------------------------
         public static long Jbus_GetDoubleWord(byte[] JbusMem, int JbusPoint)
         {
-            long Num = 0;
             byte[] Val = new byte[4];
             try
             {
@@ -185,8 +182,7 @@ namespace SolarObj
                 }
                 // Read as a signed 32-bit value, so a genuine 0xFFFFFFFF also comes back as -1,
                 // the same as the error value.
-                Num = BitConverter.ToInt32(Val, 0);
-                return Num;
+                return BitConverter.ToInt32(Val, 0);
             }
             catch
             {
@@ -199,7 +195,6 @@ namespace SolarObj
         //取得DoubleWord 斜民Format
         public static long Jbus_GetDoubleWordN(byte[] JbusMem, int JbusPoint)
         {
-            long Num = 0;
             byte[] Val = new byte[4];
             try
             {
@@ -210,8 +205,7 @@ namespace SolarObj
                 Val[1] = JbusMem[JbusPoint + 0];
                 Val[0] = JbusMem[JbusPoint + 1];
 
-                Num = BitConverter.ToInt32(Val, 0);
-                return Num;
+                return BitConverter.ToInt32(Val, 0);
             }
             catch
             {
@@ -248,15 +242,13 @@ namespace SolarObj
         public static bool Jbus_GetBool(byte[] JbusMem, int JbusPoint, int Index)
         {
             string TemStr;
-            bool Ans = false;
             try
             {
                 //轉換為字串,0 Index為最右一位
                 TemStr = Convert.ToString(JbusMem[JbusPoint], 2).PadLeft(8, '0') + Convert.ToString(JbusMem[JbusPoint + 1], 2).PadLeft(8, '0');
                 // Index counts from the lowest bit of the word, 0 to 15; anything outside gives
                 // false instead of an error.
-                Ans = Convert.ToBoolean(Convert.ToByte(TemStr.Substring(15 - Index, 1)));
-                return Ans;
+                return Convert.ToBoolean(Convert.ToByte(TemStr.Substring(15 - Index, 1)));
             }
             catch
             {
@@ -269,17 +261,17 @@ namespace SolarObj
         public static void Jbus_SetWord(byte[] JbusMem, int JbusPoint, int InVal)
         {
             // Only the low 16 bits of InVal are stored, high byte first.
-            JbusMem[JbusPoint + 0] = (byte)(((InVal >> 8)) & 0xff);
-            JbusMem[JbusPoint + 1] = (byte)(((InVal)) & 0xff);
+            JbusMem[JbusPoint + 0] = (byte)((InVal >> 8) & 0xff);
+            JbusMem[JbusPoint + 1] = (byte)(InVal & 0xff);
         }
 
         //設定字元為DoubleWord
         public static void Jbus_SetDoubleWord(byte[] JbusMem, int JbusPoint, long InVal)
         {
-            JbusMem[JbusPoint + 0] = (byte)(((InVal >> 24)) & 0xff);
-            JbusMem[JbusPoint + 1] = (byte)(((InVal >> 16)) & 0xff);
-            JbusMem[JbusPoint + 2] = (byte)(((InVal >> 8)) & 0xff);
-            JbusMem[JbusPoint + 3] = (byte)(((InVal)) & 0xff);
+            JbusMem[JbusPoint + 0] = (byte)((InVal >> 24) & 0xff);
+            JbusMem[JbusPoint + 1] = (byte)((InVal >> 16) & 0xff);
+            JbusMem[JbusPoint + 2] = (byte)((InVal >> 8) & 0xff);
+            JbusMem[JbusPoint + 3] = (byte)(InVal & 0xff);
         }
 
         //將16個Bool內容設定到一個Word位置
@@ -399,12 +391,11 @@ namespace SolarObj
         //將一個Word轉換為Byte位址
         public static byte[] WorldToByte(Int32 Data)
         {
-            byte[] A = new byte[4];
             byte[] B = new byte[2];
 
             // Keeps the low 16 bits of the little-endian bytes in big-endian order, e.g. 0x1234
             // gives 0x12 0x34.
-            A = BitConverter.GetBytes(Data);
+            byte[] A = BitConverter.GetBytes(Data);
             B[0] = A[1];
             B[1] = A[0];
 
@@ -415,10 +406,9 @@ namespace SolarObj
         //把一個Double World型態的數值轉換為Byte陣列
         public static byte[] DoubleWorldToByte(UInt32 Data)
         {
-            byte[] A = new byte[4];
             byte[] B = new byte[4];
 
-            A = BitConverter.GetBytes(Data);
+            byte[] A = BitConverter.GetBytes(Data);
             // Reverses the little-endian bytes into big-endian, e.g. 0x01020304 gives 01 02 03 04.
             B[0] = A[3];
             B[1] = A[2];
