@@ -8,7 +8,6 @@ namespace InerFace
 /// </summary>
 public class AllDataClass
 	{
-	string MyPath="";
 	public OneDataClass[] Alarm=new OneDataClass[0];
 	public OneDataClass[] Status=new OneDataClass[0];
 	public OneDataClass[] Warning=new OneDataClass[0];

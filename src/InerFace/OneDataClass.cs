@@ -46,17 +46,16 @@ public class OneDataClass
 		if(MyAdress<53264)
 		   {
 			int MyStart=(MyAdress-53248)+53760;
-			int MyAdr=BoolIndex;
 
-			ShotOut=InJMC.GetBool(MyStart,MyAdr);
+			ShotOut=InJMC.GetBool(MyStart,BoolIndex);
 			return;
 		   }
 		else if(MyAdress>=53264)
 		   {
 			int MyStart=(MyAdress-53264)/16+53776;
-			int MyAdr=MyAdress%16;
+			int MyBit=MyAdress%16;
 
-			ShotOut=InJMC.GetBool(MyStart,MyAdr);
+			ShotOut=InJMC.GetBool(MyStart,MyBit);
 			return;
 		   }
 	   }
@@ -73,21 +72,20 @@ public class OneDataClass
 		   }
 		else if(Kind==DataKind.WORD)
 		   {
-			MyVal=(float)InJMC.GetWord(MyAdress)/DataRatio;
+			MyVal=InJMC.GetWord(MyAdress)/DataRatio;
 			SetValue(MyVal);
 		   }
 		else if(Kind==DataKind.SIGNWORD)
 		   {
 			int x=InJMC.GetWord(MyAdress);
 			// Reinterprets the low 16 bits as signed, so a raw 65535 becomes -1 before scaling.
-			Int16 xx=(Int16)x;
-			x=xx;
-			MyVal=(float)x/DataRatio;
+			x=(Int16)x;
+			MyVal=x/DataRatio;
 			SetValue(MyVal);
 		   }
 		else if(Kind==DataKind.DOUBLEWORD)
 		   {
-			MyVal=(float)InJMC.GetDoubleWord(MyAdress)/DataRatio;
+			MyVal=InJMC.GetDoubleWord(MyAdress)/DataRatio;
 			// The float above can lose precision on large 32-bit values, so the unscaled value is
 			// also kept here.
 			ValueL=InJMC.GetDoubleWord(MyAdress);
@@ -137,15 +135,15 @@ public class OneDataClass
 		   {
 			StrVal=String.Format("{0:0}",MyVal);
 		   }
-		else if(DataRatio==(float)10)
+		else if(DataRatio==10f)
 		   {
 			StrVal=String.Format("{0:0.0}",MyVal);
 		   }
-		else if(DataRatio==(float)100)
+		else if(DataRatio==100f)
 		   {
 			StrVal=String.Format("{0:0.00}",MyVal);
 		   }
-		else if(DataRatio==(float)1000)
+		else if(DataRatio==1000f)
 		   {
 			StrVal=String.Format("{0:0.000}",MyVal);
 		   }
