@@ -79,12 +79,10 @@ namespace CODE
             string sqlString = "";
             // The writer walks the data fields and indexes the type list by the same position, so
             // the type list needs at least as many entries as the data.
-            string[] MyFeildType = FieldType.Split((';'));
-            string[] MyData = InData.Split((';'));
+            string[] MyFeildType = FieldType.Split(';');
+            string[] MyData = InData.Split(';');
             List<object> MyValues = new List<object>();
-            bool b;
-            b = Connect();
-            if (!b)
+            if (!Connect())
                 return false;
 
             // The table name is concatenated into the SQL, while each value binds through a
@@ -151,11 +149,9 @@ namespace CODE
         //讀取所有資料庫中的事件資料
         public DataTable LoadAllEvent()
         {
-            bool b;
             string sqlString = "Select *  From [Event]";
 
-            b = Connect();
-            if (!b)
+            if (!Connect())
                 return null;
 
             OleDbDataAdapter command = new OleDbDataAdapter(sqlString, conn);
@@ -177,7 +173,6 @@ namespace CODE
             DataTable dt = LoadAllEvent();
             DateTime EndTime;                                          //傳進來的時間是結束時間
             string sqlString = "";
-            bool b = false;
 
             if (dt == null)
                 return;
@@ -190,8 +185,7 @@ namespace CODE
                 // row 6, so rows 0 to 6 at or before that time go.
                 EndTime = (DateTime)dt.Rows[dt.Rows.Count - number - 1][0];
 
-                b = Connect();
-                if (!b)
+                if (!Connect())
                     return;
 
                 // Deletes by time, so rows sharing the cutoff time are removed too and fewer than

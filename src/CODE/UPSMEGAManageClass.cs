@@ -48,8 +48,7 @@ namespace CODE
             Cmd.ReadWaitTime = ReadTime;
             Cmd.SendWaitTime = SendTime;
             // The query text is sent as its plain ASCII bytes.
-            byte[] A = Encoding.ASCII.GetBytes(Command);
-            Cmd.SendData = A;
+            Cmd.SendData = Encoding.ASCII.GetBytes(Command);
 
             if (Poriority)
                 PriorityCommandStack.Add(Cmd);
@@ -203,7 +202,7 @@ namespace CODE
                     A = CurrentCommand.SendData;
                     break;
                 default :
-                    Console.Write("GetSendByte進入不可能的stage = " + Stage.ToString());
+                    Console.Write("GetSendByte進入不可能的stage = " + Stage);
                     break;
             }
             return A;
@@ -228,7 +227,7 @@ namespace CODE
                     }
                     break;
                 default:
-                    Console.Write("InData進入不可能的Stage中STage為" + Stage.ToString());
+                    Console.Write("InData進入不可能的Stage中STage為" + Stage);
                     break;
             }
         }
@@ -335,8 +334,7 @@ namespace CODE
                     // The reply is three header bytes (ID, function, byte count) plus the data, so
                     // 8 data bytes give 11 bytes before AddCrc appends the checksum.
                     SnedByte = new byte[DataLength + 3];
-                    byte[] B = new byte[0];
-                    B = JMC.GetMem(Address, DataLength / 2);
+                    byte[] B = JMC.GetMem(Address, DataLength / 2);
 
                     SnedByte[0] = ReceByte[0];
                     SnedByte[1] = ReceByte[1];
