@@ -32,7 +32,6 @@ namespace CODE
                 catch
                 {
                     Going = false;
-                    Len = 0;
                     break;
                 }
                 // A zero-byte read means the peer closed its side, so the worker stops.

@@ -135,8 +135,7 @@ namespace CODE
 
         public string GetLocalIP()
         {
-            IPAddress[] AL = null;
-            AL = Dns.GetHostByName(Dns.GetHostName()).AddressList;
+            IPAddress[] AL = Dns.GetHostByName(Dns.GetHostName()).AddressList;
             // Returns only the first address the resolver lists; with several adapters this may
             // not be the bound one.
             return AL[0].ToString();

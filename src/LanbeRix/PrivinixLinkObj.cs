@@ -551,7 +551,7 @@ namespace LanbeRix
                 SocketObj.Send(InData, InData.Length, SocketFlags.None);
                 return (InData.Length);
             }
-            catch(SocketException E)
+            catch(SocketException)
             {
                 // A socket error marks the link down; other exceptions propagate to the caller.
                 ConState=false;
@@ -643,11 +643,9 @@ namespace LanbeRix
         //建構元
         public ATSUSB()
         {
-            FeatureReportID = 5;
         }
         public ATSUSB(string InData)
         {
-            FeatureReportID = 5;
             SetDevice(InData);
         }
 
