@@ -750,35 +750,35 @@ namespace LanbeRix
         {
             bool W;
             Array.Resize(ref InData, 0);
-            byte[] InData1 = new byte[Capabilities.FeatureReportByteLength];
+            byte[] InReport = new byte[Capabilities.FeatureReportByteLength];
             try
             {
-                InData1[0] = FeatureReportID;
-                W = HidApiDeclarations.HidD_GetFeature(DeviceHandle, ref InData1[0], Capabilities.FeatureReportByteLength);
+                InReport[0] = FeatureReportID;
+                W = HidApiDeclarations.HidD_GetFeature(DeviceHandle, ref InReport[0], Capabilities.FeatureReportByteLength);
                 if (W)
                 {
                     // The frame length comes from its function code: for 3 or 0x83, byte 3 gives
                     // the data count, plus 5 bytes for header and CRC.
-                    if ((InData1[2] == 3) || (InData1[2] == 0x83))
+                    if ((InReport[2] == 3) || (InReport[2] == 0x83))
                     {
-                        if (InData1[3] != 0)
+                        if (InReport[3] != 0)
                         {
                             // With a zero data count, or any other function code, InData stays
                             // empty while the report length is still returned.
-                            Array.Resize(ref InData, InData1[3] + 5);
-                            Array.Copy(InData1, 1, InData, 0, InData1[3] + 5);
+                            Array.Resize(ref InData, InReport[3] + 5);
+                            Array.Copy(InReport, 1, InData, 0, InReport[3] + 5);
                         }
                     }
-                    else if ((InData1[2] == 6) || (InData1[2] == 0x86))
+                    else if ((InReport[2] == 6) || (InReport[2] == 0x86))
                     {
                         // Function 6 and 16 replies and the 0x86 code all take a fixed 8 bytes.
                         Array.Resize(ref InData, 8);
-                        Array.Copy(InData1, 1, InData, 0, 8);
+                        Array.Copy(InReport, 1, InData, 0, 8);
                     }
-                    else if (InData1[2] == 0x10)
+                    else if (InReport[2] == 0x10)
                     {
                         Array.Resize(ref InData, 8);
-                        Array.Copy(InData1, 1, InData, 0, 8);
+                        Array.Copy(InReport, 1, InData, 0, 8);
                     }
                     
                     // Returns the report length, not the frame length; callers should use

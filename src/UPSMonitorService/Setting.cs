@@ -72,10 +72,10 @@ namespace UPSMonitorService
             string[] TmpArrayData = new string[TmpArrayLine.Length];
             for (int i = 0; i < TmpArrayLine.Length; i++)
             {
-                string[] Array = TmpArrayLine[i].Split(":".ToCharArray());
-                if (Array.Length >= 2)
+                string[] KeyValue = TmpArrayLine[i].Split(":".ToCharArray());
+                if (KeyValue.Length >= 2)
                 {
-                    TmpArrayData[i] = Array[1];
+                    TmpArrayData[i] = KeyValue[1];
                 }
             }
             ConnectType = TmpArrayData[0];
@@ -157,10 +157,10 @@ namespace UPSMonitorService
             string[] TmpArrayData = new string[TmpArrayLine.Length];
             for (int i = 0; i < TmpArrayLine.Length; i++)
             {
-                string[] Array = TmpArrayLine[i].Split(":".ToCharArray());
-                if (Array.Length >= 2)
+                string[] KeyValue = TmpArrayLine[i].Split(":".ToCharArray());
+                if (KeyValue.Length >= 2)
                 {
-                    TmpArrayData[i] = Array[1];
+                    TmpArrayData[i] = KeyValue[1];
                 }
             }
             MailServce = TmpArrayData[0];
@@ -429,10 +429,10 @@ namespace UPSMonitorService
             string[] TmpArrayData = new string[TmpArrayLine.Length];
             for (int i = 0; i < TmpArrayLine.Length; i++)
             {
-                string[] Array = TmpArrayLine[i].Split(":".ToCharArray());
-                if (Array.Length >= 2)
+                string[] KeyValue = TmpArrayLine[i].Split(":".ToCharArray());
+                if (KeyValue.Length >= 2)
                 {
-                    TmpArrayData[i] = Array[1];
+                    TmpArrayData[i] = KeyValue[1];
                 }
             }
             MainScreenMeterDataIndex[0] = System.Convert.ToInt32(TmpArrayData[0]);
@@ -440,10 +440,10 @@ namespace UPSMonitorService
             MainScreenMeterDataIndex[2] = System.Convert.ToInt32(TmpArrayData[2]);
             GraphLineIndex[0] = System.Convert.ToInt32(TmpArrayData[3]);
             GraphLineIndex[1] = System.Convert.ToInt32(TmpArrayData[4]);
-            string[] Array2 = TmpArrayData[5].Split(",".ToCharArray());
+            string[] MeterItems = TmpArrayData[5].Split(",".ToCharArray());
             for (int i = 0; i < MeterArrayIndex.Length; i++)
             {
-                MeterArrayIndex[i] = System.Convert.ToInt32(Array2[i]);
+                MeterArrayIndex[i] = System.Convert.ToInt32(MeterItems[i]);
             }
 
         }
